@@ -13,6 +13,7 @@ class LauncherUpdater
     static async Task Main(string[] args)
     {
         string url = "https://updates.example/WowStartFile.zip";
+        if (args.Length > 0) url = args[0];
         string tempZipPath = Path.Combine(Path.GetTempPath(), "WowStartFile.zip");
 
         string launcherDirectory = Assembly.GetExecutingAssembly().Location;
