@@ -33,7 +33,8 @@ class LauncherUpdater
             Thread.Sleep(2000); // 等它关闭文件
         }
 
-        ExtractAndUpdateLauncher(tempZipPath, targetFolderPathFinal);
+        if (!ExtractAndUpdateLauncher(tempZipPath, targetFolderPathFinal))
+            return;
 
         Console.WriteLine("更新完成！启动登陆器...");
         Process.Start(new ProcessStartInfo()
@@ -54,7 +55,7 @@ class LauncherUpdater
         }
     }
 
-    static void ExtractAndUpdateLauncher(string zipFilePath, string targetFolder)
+    static bool ExtractAndUpdateLauncher(string zipFilePath, string targetFolder)
     {
         try
         {
@@ -74,10 +75,12 @@ class LauncherUpdater
             System.IO.Compression.ZipFile.ExtractToDirectory(zipFilePath, targetFolder);
             
             Console.WriteLine("解压文件完成！");
+            return true;
         }
         catch (Exception ex)
         {
             Console.WriteLine("更新失败: " + ex.Message);
+            return false;
         }
         finally
         {
