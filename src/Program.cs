@@ -40,6 +40,7 @@ class LauncherUpdater
         Process.Start(new ProcessStartInfo()
         {
             FileName = "cmd",
+            WorkingDirectory = targetFolder,
             Arguments = "/c timeout /t 1 & start ..\\WowStartFile\\WowStartFile.exe",
             WindowStyle = ProcessWindowStyle.Hidden
         });
@@ -64,6 +65,7 @@ class LauncherUpdater
                 StartInfo = new ProcessStartInfo()
                 {
                     FileName = "cmd.exe",
+                    WorkingDirectory = AppContext.BaseDirectory,
                     Arguments = $@"/c robocopy /MIR ..\EmptyFolder ""{targetFolder}""",
                     WindowStyle = ProcessWindowStyle.Hidden,
                 }
