@@ -26,7 +26,7 @@ class LauncherUpdater
         // 下载更新 ZIP 文件
         await DownloadZipFile(url, tempZipPath);
 
-        Process process = Process.GetProcessesByName("WowStartFile").FirstOrDefault();
+        using Process process = Process.GetProcessesByName("WowStartFile").FirstOrDefault();
         if (process != null)
         {
             process.WaitForExit();  // 等待进程停止
@@ -43,7 +43,7 @@ class LauncherUpdater
             WorkingDirectory = targetFolder,
             Arguments = "/c timeout /t 1 & start ..\\WowStartFile\\WowStartFile.exe",
             WindowStyle = ProcessWindowStyle.Hidden
-        });
+        })?.Dispose();
     }
 
     static async Task DownloadZipFile(string url, string savePath)
@@ -60,7 +60,7 @@ class LauncherUpdater
     {
         try
         {
-            Process process = new Process()
+            using Process process = new Process()
             {
                 StartInfo = new ProcessStartInfo()
                 {
