@@ -16,12 +16,12 @@ class LauncherUpdater
         if (args.Length > 0) url = args[0];
         string tempZipPath = Path.Combine(Path.GetTempPath(), "WowStartFile.zip");
 
-        string launcherDirectory = Assembly.GetExecutingAssembly().Location;
-        string targetFolder = Path.GetDirectoryName(launcherDirectory);
-        string targetFolderPath = Directory.GetParent(targetFolder).FullName;
+        string updaterPath = Assembly.GetExecutingAssembly().Location;
+        string updaterFolder = Path.GetDirectoryName(updaterPath);
+        string rootFolder = Directory.GetParent(updaterFolder).FullName;
 
-        string targetFolderPathFinal = Path.Combine(targetFolderPath, "WowStartFile");
-        Console.WriteLine($"LauncherUpdater.exe 所在路径: {targetFolderPathFinal}");
+        string launcherFolder = Path.Combine(rootFolder, "WowStartFile");
+        Console.WriteLine($"LauncherUpdater.exe 所在路径: {launcherFolder}");
         
         // 下载更新 ZIP 文件
         await DownloadZipFile(url, tempZipPath);
@@ -33,14 +33,14 @@ class LauncherUpdater
             Thread.Sleep(2000); // 等它关闭文件
         }
 
-        if (!ExtractAndUpdateLauncher(tempZipPath, targetFolderPathFinal))
+        if (!ExtractAndUpdateLauncher(tempZipPath, launcherFolder))
             return;
 
         Console.WriteLine("更新完成！启动登陆器...");
         Process.Start(new ProcessStartInfo()
         {
             FileName = "cmd",
-            WorkingDirectory = targetFolder,
+            WorkingDirectory = updaterFolder,
             Arguments = "/c timeout /t 1 & start ..\\WowStartFile\\WowStartFile.exe",
             WindowStyle = ProcessWindowStyle.Hidden
         })?.Dispose();
