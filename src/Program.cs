@@ -72,9 +72,9 @@ class LauncherUpdater
             };
             process.Start();
             process.WaitForExit();
-            Console.WriteLine($"旧版本文件夹删除");
+            Console.WriteLine("旧版本文件夹删除");
             // 解压 ZIP 文件到目标文件夹
-            System.IO.Compression.ZipFile.ExtractToDirectory(zipFilePath, targetFolder);
+            ZipFile.ExtractToDirectory(zipFilePath, targetFolder);
             
             Console.WriteLine("解压文件完成！");
             return true;
